@@ -710,7 +710,7 @@ public class GameController : MonoBehaviour {
             PlayerController.Data.currentWin = (int)tempCoins * 2;
         }else{
             if (PlayerController.Data.numberOfFreeSpins > 0){
-                PlayerController.Data.currentWin += getCurrentWin();
+                PlayerController.Data.currentWin = (int)tempCoins + getCurrentWin();
             }else{
                 PlayerController.Data.currentWin = (int)tempCoins + getCurrentWin();
             }

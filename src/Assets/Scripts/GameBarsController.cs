@@ -172,7 +172,7 @@ public class GameBarsController : MonoBehaviour {
 
 		while(tempRandomItemDefinition.probability <= GameController.random.Next(0, 100) //If roll did not match the required number for item
 		|| (PlayerController.Data.numberOfFreeSpins != 0 && tempRandomItemDefinition.type == ItemDefinition.ItemType.CHEST) //If in FreeSpin mode and chest was generated
-		|| (GameController.TUTORIAL_ON && (tempRandomItemDefinition.type == ItemDefinition.ItemType.CHEST || tempRandomItemDefinition.type == ItemDefinition.ItemType.BUBON))) { //If in tutorial mode and chest or scatter was generated
+		|| (GameController.TUTORIAL_ON && (tempRandomItemDefinition.type == ItemDefinition.ItemType.CHEST || tempRandomItemDefinition.type == ItemDefinition.ItemType.SCATTER))) { //If in tutorial mode and chest or scatter was generated
 			randomItemIndex = GameController.random.Next(NUM_OF_LOADED_ITEMS);
 			tempRandomItemDefinition = spinItems[randomItemIndex].GetComponent<ItemDefinition>();
 		}
@@ -283,7 +283,7 @@ public class GameBarsController : MonoBehaviour {
 		for(int barId = 0; barId < 3; barId++) {
 			for(int itemId = 0; itemId < 3; itemId++) {
 				t = bar[barId][itemId];
-				if(t.GetComponent<ItemDefinition>().type == ItemDefinition.ItemType.BUBON) {
+				if(t.GetComponent<ItemDefinition>().type == ItemDefinition.ItemType.SCATTER) {
 					numOfScatters++;
 					scatters.Add(t.GetComponent<AnimationScriptItem>());
 				}
@@ -452,7 +452,7 @@ public class GameBarsController : MonoBehaviour {
 	}
 
 	private bool isItemFruit(ItemDefinition.ItemType type) {
-		return type != ItemDefinition.ItemType.CHEST && type != ItemDefinition.ItemType.BUBON;
+		return type != ItemDefinition.ItemType.CHEST && type != ItemDefinition.ItemType.SCATTER;
 	}
 
 	public void stopAllItemAnimations() {
