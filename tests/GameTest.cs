@@ -39,11 +39,18 @@ public abstract class GameTest : IDisposable
     /// <summary>A later start from this save, or a first start (no save) with this system language.</summary>
     protected void start(PlayerController.PlayerData save, string culture = "en-US")
     {
+        File.Delete(Path.Combine(saveFolder, "save.gd"));
         if (save != null)
         {
             PlayerController.Data = save;
             PlayerController.Save();
         }
+        restart(culture);
+    }
+
+    /// <summary>Starts the game again with the save as it is.</summary>
+    protected void restart(string culture = "en-US")
+    {
         Engine.Reset();
         GameController.currentState = 0;
         GameController.previousState = 0;

@@ -334,7 +334,7 @@ public class JobTests : GameTest
         tap("GameController.OnTakeWinClick");
         until(GameState.IDLE);
 
-        start(null);
+        restart();
         Assert.Equal("1036", scene.coinsText.text);
         Assert.Equal(GameState.IDLE, GameController.currentState);
     }
