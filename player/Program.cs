@@ -13,7 +13,7 @@ public static class Program
     {
         Console.OutputEncoding = Encoding.UTF8;
         Scene scene = Scene.load();
-        Engine.Play(0.02f);
+        Engine.Play(0.02f); // the first frame, which Unity shows before any input
         Console.WriteLine(screen(scene));
         string line;
         while (!Engine.HasQuit && (line = Console.ReadLine()) != null)
