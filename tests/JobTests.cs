@@ -328,6 +328,10 @@ public class JobTests : GameTest
     public void playerDataIsSavedOnChangeAndReadBackAtTheNextStart()
     {
         start(saved());
+        for (int i = 0; i < 3; i++)
+        {
+            tap("GameController.OnLineClicked");
+        }
         reelsDraw(ItemDefinition.ItemType.MELON);
         tap("GameController.OnClickSpin");
         until(GameState.SPINNING_FINISHED_TAKEWIN);
@@ -335,8 +339,12 @@ public class JobTests : GameTest
         until(GameState.IDLE);
 
         restart();
-        Assert.Equal("1036", scene.coinsText.text);
+        Assert.Equal(new[] { "1012", "3" }, new[] { scene.coinsText.text, scene.linesText.text });
         Assert.Equal(GameState.IDLE, GameController.currentState);
+        reelsDraw(ItemDefinition.ItemType.MELON);
+        tap("GameController.OnClickSpin");
+        until(GameState.SPINNING_FINISHED_TAKEWIN);
+        Assert.Equal(new[] { "1009", "3", "15" }, new[] { scene.coinsText.text, scene.totalBetText.text, scene.winText.text });
     }
 
     [Fact]

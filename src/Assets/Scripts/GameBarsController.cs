@@ -82,6 +82,7 @@ public class GameBarsController : MonoBehaviour {
 	public void Awake() {
 		initData();
 		initBar();
+		activePaylines = PlayerController.Data.lines == 9 ? -1 : PlayerController.Data.lines - 1;
 	}
 
 	private void initData() {
