@@ -25,11 +25,21 @@ public static class Program
             }
             if (words[0] == "wait" && words.Length == 2)
             {
-                Engine.Play(float.Parse(words[1], CultureInfo.InvariantCulture));
+                if (!float.TryParse(words[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float seconds))
+                {
+                    Console.WriteLine("wait takes seconds, not " + words[1]);
+                    continue;
+                }
+                Engine.Play(seconds);
             }
             else if (words[0] == "key" && words.Length == 2)
             {
-                Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1]));
+                if (!Enum.TryParse(words[1], true, out KeyCode key))
+                {
+                    Console.WriteLine("there is no key " + words[1]);
+                    continue;
+                }
+                Engine.PressKey(key);
                 Engine.Play(1);
             }
             else

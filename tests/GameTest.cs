@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -60,8 +59,6 @@ public abstract class GameTest : IDisposable
         GameController.holdStates = new bool[3];
         GameController.wholePauseTime = 0;
         GameBarsController.stopSpin = new bool[3];
-        typeof(GameBarsController).GetField("MINIMUM_SPEED", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 1.5f);
-        typeof(GameBarsController).GetField("MAXIMUM_SPEED", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 10f);
         CultureInfo ui = CultureInfo.CurrentUICulture;
         CultureInfo.CurrentUICulture = new CultureInfo(culture);
         try

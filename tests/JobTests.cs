@@ -333,7 +333,8 @@ public class JobTests : GameTest
             tap("GameController.OnLineClicked");
         }
         reelsDraw(ItemDefinition.ItemType.MELON);
-        tap("GameController.OnClickSpin");
+        float firstFall = spinAndMeasureTheFirstReelsFall();
+        Assert.InRange(firstFall, 1, 2);
         until(GameState.SPINNING_FINISHED_TAKEWIN);
         tap("GameController.OnTakeWinClick");
         until(GameState.IDLE);
@@ -342,9 +343,19 @@ public class JobTests : GameTest
         Assert.Equal(new[] { "1012", "3" }, new[] { scene.coinsText.text, scene.linesText.text });
         Assert.Equal(GameState.IDLE, GameController.currentState);
         reelsDraw(ItemDefinition.ItemType.MELON);
-        tap("GameController.OnClickSpin");
+        Assert.Equal(firstFall, spinAndMeasureTheFirstReelsFall(), 0.01f);
         until(GameState.SPINNING_FINISHED_TAKEWIN);
         Assert.Equal(new[] { "1009", "3", "15" }, new[] { scene.coinsText.text, scene.totalBetText.text, scene.winText.text });
+    }
+
+    /// <summary>Taps spin and says how many rows the top item of the first reel falls in the spin's first 0.2 s.</summary>
+    private float spinAndMeasureTheFirstReelsFall()
+    {
+        Transform top = scene.bars.spinItemsContainer[0].GetComponentsInChildren<ItemDefinition>().OrderBy(i => i.transform.localPosition.y).Last().transform;
+        float y = top.localPosition.y;
+        Assert.Null(scene.tap("GameController.OnClickSpin"));
+        Engine.Play(0.2f);
+        return (y - top.localPosition.y) / top.GetComponent<RectTransform>().rect.height;
     }
 
     [Fact]

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 using UnityEngine.UI;
@@ -142,13 +141,21 @@ public class RuleTests : GameTest
     }
 
     [Fact]
-    public void saveFileHoldingAnotherTypeIsRefused()
+    public void saveFileHoldingAnotherTypeOrCutShortIsRefusedAndTheGameStartsAnew()
     {
-        using (FileStream file = File.Create(Path.Combine(Application.persistentDataPath, "save.gd")))
+        string path = Path.Combine(Application.persistentDataPath, "save.gd");
+        using (FileStream file = File.Create(path))
         {
             new BinaryFormatter().Serialize(file, new ArrayList { 1000 });
         }
-        Assert.Throws<SerializationException>(() => PlayerController.Load());
+        Assert.False(PlayerController.Load());
+
+        PlayerController.Data = saved(500);
+        PlayerController.Save();
+        File.WriteAllBytes(path, File.ReadAllBytes(path)[..40]);
+        restart();
+        Assert.Equal(new[] { "1000", "9" }, new[] { scene.coinsText.text, scene.linesText.text });
+        Assert.Equal(1000, savedData().coins);
     }
 
     [Fact]

@@ -32,8 +32,8 @@ public class GameBarsController : MonoBehaviour {
 	const float SEC_AT_FULL_SPEED = 1.5f;
 	const float SEC_DIFF_BETWEEN_BARS = 1.0f;
 	const float SEC_TO_LOW_SPEED = 3.5f;
-	private static float MINIMUM_SPEED = 1.5f;
-	private static float MAXIMUM_SPEED = 10f;
+	private static float MINIMUM_SPEED = 1.5f * 3.24f;
+	private static float MAXIMUM_SPEED = 10f * 3.24f;
 	private Vector2 velocity = Vector2.zero;
 	private float[] currentSpeed = new float[NUM_OF_BARS] { MINIMUM_SPEED, MINIMUM_SPEED, MINIMUM_SPEED };
 	private float TUTORIAL_FORCE_ITEMS_TIME = 1.8f;
@@ -108,9 +108,6 @@ public class GameBarsController : MonoBehaviour {
 			trigger1.GetComponent<TriggerScript>(),
 			trigger2.GetComponent<TriggerScript>(),
 		};
-
-		MINIMUM_SPEED *= 3.24f;
-		MAXIMUM_SPEED *= 3.24f;
 	}
 
 	private void initBar() {
@@ -232,6 +229,7 @@ public class GameBarsController : MonoBehaviour {
 		GameController.startSpinTime = Time.time;
 		GameController.changeGameState(GameState.SPINNING);
 		StopCoroutine("spiningTest");
+		StopCoroutine("moveItemsOnTop");
 		StartCoroutine("moveItemsOnTop");
 		StartCoroutine("spiningTest");
 	}
@@ -533,11 +531,11 @@ public class GameBarsController : MonoBehaviour {
 				for(int i = 0; i < NUM_OF_BARS; i++) {
 					timeSpinning = Time.time - GameController.wholePauseTime - GameController.startSpinTime;
 					if(timeSpinning < SEC_TO_FULL_SPEED && currentSpeed[i] < MAXIMUM_SPEED) {
-						currentSpeed[i] = getChangeOverTime(true, currentSpeed[i], SEC_TO_FULL_SPEED, timeSpinning, Time.fixedDeltaTime, 0, MAXIMUM_SPEED, 1);
+						currentSpeed[i] = getChangeOverTime(true, currentSpeed[i], SEC_TO_FULL_SPEED, timeSpinning, Time.deltaTime, 0, MAXIMUM_SPEED, 1);
 					}
 					if(timeSpinning >= (SEC_AT_FULL_SPEED + (i * SEC_DIFF_BETWEEN_BARS))) {
 						if(currentSpeed[i] > MINIMUM_SPEED) {
-							currentSpeed[i] = getChangeOverTime(false, currentSpeed[i], (SEC_TO_LOW_SPEED + (i * SEC_DIFF_BETWEEN_BARS)), timeSpinning, Time.fixedDeltaTime, 0, MINIMUM_SPEED, 1);
+							currentSpeed[i] = getChangeOverTime(false, currentSpeed[i], (SEC_TO_LOW_SPEED + (i * SEC_DIFF_BETWEEN_BARS)), timeSpinning, Time.deltaTime, 0, MINIMUM_SPEED, 1);
 						}
 						if(timeSpinning >= (SEC_TO_LOW_SPEED + (i * SEC_DIFF_BETWEEN_BARS)) && !stopSpin[i]) {
 							stopSpin[i] = true;
@@ -557,7 +555,7 @@ public class GameBarsController : MonoBehaviour {
 							Vector2 targetPositionVector = new Vector2();
 							targetPositionVector.x = tempRectTransform.anchoredPosition.x;
 							targetPositionVector.y = tempRectTransform.anchoredPosition.y - B_HEIGHT_THIRD;
-							tempRectTransform.anchoredPosition = SuperSmoothLerp(tempRectTransform.anchoredPosition, tempRectTransform.anchoredPosition, targetPositionVector, Time.fixedDeltaTime, currentSpeed[i]);
+							tempRectTransform.anchoredPosition = SuperSmoothLerp(tempRectTransform.anchoredPosition, tempRectTransform.anchoredPosition, targetPositionVector, Time.deltaTime, currentSpeed[i]);
 						}
 					}
 				}

@@ -108,6 +108,7 @@ public class MenuController : MonoBehaviour
     public void OnOptionsBackClicked()
     {
         hideOptions();
+        StartCoroutine("resetSubstateAfterDelay");
     }
 
     public void OnInstructionClicked()

@@ -258,8 +258,19 @@ public class PlayerController : MonoBehaviour
             BinaryFormatter bf = new BinaryFormatter();
             bf.Binder = new PlayerDataBinder();
             FileStream file = File.Open(Application.persistentDataPath + "/save.gd", FileMode.Open);
-            Data = (PlayerData) bf.Deserialize(file);
-            file.Close();
+            try
+            {
+                Data = (PlayerData) bf.Deserialize(file);
+            }
+            catch (SerializationException e)
+            {
+                Log.l("Save Game Refused: " + e.Message);
+                return false;
+            }
+            finally
+            {
+                file.Close();
+            }
 
             Player.recalculateValues();
             TextController.Texts.reloadCoinsValues();
