@@ -32,7 +32,7 @@ public class BlurCameraResizer : MonoBehaviour
         cam = GetComponent<Camera>();
         targetObjectRect = resizeToThisObject.GetComponent<RectTransform>();
 
-        currentScreenRatio = (float)Screen.width / (float)Screen.height;
+        currentScreenRatio = (float)Screen.width / Screen.height;
         ratio1vsratio2 = currentScreenRatio / VIEWPORT_SCREEN_RATIO;
         Log.l("P1/P2: " + ratio1vsratio2);
 
@@ -46,7 +46,7 @@ public class BlurCameraResizer : MonoBehaviour
         Log.l("Real Target X: " + targetObjectRect.anchoredPosition.x + " Adjusted Target X: " + adjustedObjectX);
 
         deltaXleftOrigin = Screen.width / 2f + adjustedObjectX - adjustedObjectWidth / 2;
-        newViewPort_X = 1.0f / (float)Screen.width * deltaXleftOrigin;
+        newViewPort_X = 1.0f / Screen.width * deltaXleftOrigin;
         Log.l("X from left: " + deltaXleftOrigin + " Adjusted final X: " + newViewPort_X);
 
         newViewPort_W = VIEWPORT_W / ratio1vsratio2;

@@ -439,7 +439,7 @@ public class GameController : MonoBehaviour {
 
     public static void changeGameState(GameState newState) {
 
-        previousState = (GameState)((int)currentState == 0 ? 1 : (int)currentState);
+        previousState = currentState == 0 ? GameState.IDLE : currentState;
         currentState = newState;
         Log.l("NewGamestate: " + currentState + " && PreviousState: " + previousState);
         switch (newState){
@@ -899,7 +899,7 @@ public class GameController : MonoBehaviour {
         }
 		stopTakeWinRedBlackAnimation ();
 
-        if((int)previousState == 0)
+        if(previousState == 0)
         {
             initBlink();
         }

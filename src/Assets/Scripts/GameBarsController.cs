@@ -148,7 +148,7 @@ public class GameBarsController : MonoBehaviour {
 		for(int j = 0; j < numberOfNewItems; j++) {
 			randomItemIndex = GameController.random.Next(NUM_OF_LOADED_ITEMS);
 			itemOriginal = spinItems[randomItemIndex].GetComponent<RectTransform>();
-			itemCopy = Instantiate(itemOriginal, itemOriginal.position, itemOriginal.rotation) as RectTransform;
+			itemCopy = Instantiate(itemOriginal, itemOriginal.position, itemOriginal.rotation);
 			itemCopy.transform.SetParent(spinItemsContainer[barID].transform, false);
 			itemCopy.transform.localScale = new Vector3(1, 1, 1); //Need to reset scale on the new object
 			itemCopy.GetComponent<RectTransform>().anchoredPosition = new Vector2(xPos, newYPos);
