@@ -38,8 +38,6 @@ public class Card : MonoBehaviour
         return random.Next(1,17);
     }
 
-    private static TweenCallback bg;
-
     public void warpCard()
     {
         transform.DOScale(new Vector3(0.8f, 1.2f, 1f), 0.2f).SetEase(Ease.Linear).OnComplete(() =>

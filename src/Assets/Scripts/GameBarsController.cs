@@ -178,31 +178,28 @@ public class GameBarsController : MonoBehaviour {
 		//Force items below actual item for demo purposes
 		if(GameController.TUTORIAL_ON) {
 			if(timeSpinning > TUTORIAL_FORCE_ITEMS_TIME && barID==0) { //Change to fruit that matches on second place
-				List<RectTransform> oth = bar[barID];
-				ItemDefinition.ItemType otherTyp = oth[bar[barID].Count - 1].GetComponent<ItemDefinition>().type;
-				if(otherTyp == ItemDefinition.ItemType.PLUM) {
+				ItemDefinition.ItemType topItemType = bar[barID][bar[barID].Count - 1].GetComponent<ItemDefinition>().type;
+				if(topItemType == ItemDefinition.ItemType.PLUM) {
 					randomItemIndex = 10;
-				}else if(otherTyp == ItemDefinition.ItemType.CHERRY) {
+				}else if(topItemType == ItemDefinition.ItemType.CHERRY) {
 					randomItemIndex = 10;
 				}else {
 					randomItemIndex = 8;
 				}
 			} else if(timeSpinning > (TUTORIAL_FORCE_ITEMS_TIME+1.0f) && barID==1) {
-				List<RectTransform> oth = bar[barID];
-				ItemDefinition.ItemType otherTyp = oth[bar[barID].Count - 1].GetComponent<ItemDefinition>().type;
-				if(otherTyp == ItemDefinition.ItemType.CHERRY) {
+				ItemDefinition.ItemType topItemType = bar[barID][bar[barID].Count - 1].GetComponent<ItemDefinition>().type;
+				if(topItemType == ItemDefinition.ItemType.CHERRY) {
 					randomItemIndex = 7;
-				}else if(otherTyp == ItemDefinition.ItemType.PINEAPPLE) {
+				}else if(topItemType == ItemDefinition.ItemType.PINEAPPLE) {
 					randomItemIndex = 1;
 				}else {
 					randomItemIndex = 10;
 				}
 			} else if(timeSpinning > (TUTORIAL_FORCE_ITEMS_TIME+2.0f) && barID==2) {
-				List<RectTransform> oth = bar[barID];
-				ItemDefinition.ItemType otherTyp = oth[bar[barID].Count - 1].GetComponent<ItemDefinition>().type;
-				if(otherTyp == ItemDefinition.ItemType.MELON) {
+				ItemDefinition.ItemType topItemType = bar[barID][bar[barID].Count - 1].GetComponent<ItemDefinition>().type;
+				if(topItemType == ItemDefinition.ItemType.MELON) {
 					randomItemIndex = 10;
-				}else if(otherTyp == ItemDefinition.ItemType.CHERRY) {
+				}else if(topItemType == ItemDefinition.ItemType.CHERRY) {
 					randomItemIndex = 8;
 				}else {
 					randomItemIndex = 6;
@@ -481,7 +478,6 @@ public class GameBarsController : MonoBehaviour {
 			tempValue = topOrBottomLimit - valueToChange;
 		}
 
-		float timeProgress = (expectedDuration / changeMultiplicator) - currentDuration;
 		if((expectedDuration / changeMultiplicator - currentDuration) <= 0) { //If time reached limit return top/bottom limit, then
 			return topOrBottomLimit;
 		}
@@ -638,7 +634,6 @@ public class GameBarsController : MonoBehaviour {
 
 	private void bounceTestBack(int i) {
 		for(int j = 0; j < bar[i].Count; j++) {
-			RectTransform dc = bar[i][j].GetComponent<RectTransform>();
 			if(j == (bar[i].Count - 1) && i == getLastBarID()) {
 				bar[i][j].GetComponent<RectTransform>().DOLocalMoveY(B_REFPOINT_Y - B_HEIGHT_THIRD + (j * B_HEIGHT_THIRD), 0.5f, false).SetEase(Ease.OutBounce).SetLoops(1).OnComplete(() => {
 					//Travel back top down on bounce finish
