@@ -10,7 +10,7 @@ public class ChestsController : MonoBehaviour
     public Sprite[] openedSprites;
     public ParticleSystem winChestParticle;
     private Transform thisTransform;
-    private Image[] spriteRenderer;
+    private Image[] chestImages;
 
     private int selectedChestID;
     public AudioSource openSound;
@@ -30,10 +30,10 @@ public class ChestsController : MonoBehaviour
     void Awake()
     {
         thisTransform = transform;
-        spriteRenderer = new Image[chests.Length];
+        chestImages = new Image[chests.Length];
         for (int i = 0; i < chests.Length; i++)
         {
-            spriteRenderer[i] = chests[i].GetComponent<Image>();
+            chestImages[i] = chests[i].GetComponent<Image>();
         }
     }
 
@@ -43,7 +43,7 @@ public class ChestsController : MonoBehaviour
         chestWindow.transform.localScale = new Vector3(0f, 0f, 0f);
         for (int i = 0; i < chests.Length; i++)
         {
-            spriteRenderer[i].sprite = openingSprites[0];
+            chestImages[i].sprite = openingSprites[0];
         }
     }
 
@@ -133,10 +133,10 @@ public class ChestsController : MonoBehaviour
             for (int i = 1; i < 3; i++)
             {
                 yield return new WaitForSeconds(0.1f);
-                spriteRenderer[chestID].sprite = openingSprites[i];
+                chestImages[chestID].sprite = openingSprites[i];
             }
             yield return new WaitForSeconds(0.1f);
-            spriteRenderer[chestID].sprite = openedSprites[randOpenChestId];
+            chestImages[chestID].sprite = openedSprites[randOpenChestId];
 
             if (randOpenChestId == 4)
             {
@@ -193,7 +193,7 @@ public class ChestsController : MonoBehaviour
             openSound.Play();
             yield return new WaitForSeconds(0.08f);
             chests[chestID].GetComponentInChildren<Text>().enabled = false;
-            spriteRenderer[chestID].sprite = openingSprites[i];
+            chestImages[chestID].sprite = openingSprites[i];
         }
     }
 
