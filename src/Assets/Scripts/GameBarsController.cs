@@ -276,7 +276,7 @@ public class GameBarsController : MonoBehaviour {
 		Transform t;
 		ArrayList scatters = new ArrayList();
 		int numOfScatters = 0;
-		for(int barId = 0; barId < 3; barId++) {
+		for(int barId = 0; barId < NUM_OF_BARS; barId++) {
 			for(int itemId = 0; itemId < 3; itemId++) {
 				t = bar[barId][itemId];
 				if(t.GetComponent<ItemDefinition>().type == ItemDefinition.ItemType.SCATTER) {
@@ -316,7 +316,7 @@ public class GameBarsController : MonoBehaviour {
 		Transform t;
 		ArrayList chests = new ArrayList();
 		int numOfChests = 0;
-		for(int barId = 0; barId < 3; barId++) {
+		for(int barId = 0; barId < NUM_OF_BARS; barId++) {
 			for(int itemId = 0; itemId < 3; itemId++) {
 				t = bar[barId][itemId];
 				if(t.GetComponent<ItemDefinition>().type == ItemDefinition.ItemType.CHEST) {
