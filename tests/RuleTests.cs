@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The rules the jobs rest on: paylines, multipliers, scatters and chests, bet and hold limits, the save, Escape.
+/// The rules that play rests on: paylines, multipliers, scatters and chests, bet and hold limits, the save, Escape.
 /// </summary>
 public class RuleTests : GameTest
 {

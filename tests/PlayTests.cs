@@ -5,9 +5,9 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// One test for each job of the game, played through the scene as the start builds it.
+/// One test for each thing a player does in the game, played through the scene as the start builds it.
 /// </summary>
-public class JobTests : GameTest
+public class PlayTests : GameTest
 {
     [Fact]
     public void firstStartMakesANewSaveInTheSystemLanguageAndOpensTheTutorial()
