@@ -69,7 +69,7 @@ public class GameBarsController : MonoBehaviour {
 	private int[][] paylinePattern = new int[][] {
 		new int[] { 1, 1, 1 },
 		new int[] { 2, 2, 2 },
-		new int[3],
+		new int[] { 0, 0, 0 },
 		new int[] { 2, 1, 0 },
 		new int[] { 0, 1, 2 },
 		new int[] { 1, 2, 1 },
